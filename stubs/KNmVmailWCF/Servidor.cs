@@ -133,16 +133,16 @@ namespace KNmVmailWCF
 			MethodInfo metodo = typeof(IKNmVmailWCF).GetMethod(op);
 			ParameterInfo[] parametros = metodo.GetParameters();
 			object[] valores = new object[parametros.Length];
-			XmlDictionaryReader reader = request.GetReaderAtBodyContents();
-			reader.ReadStartElement(op, Ns);
-			for (int i = 0; i < parametros.Length; i++)
-			{
-				if (!parametros[i].IsOut)
-					valores[i] = Serializador(parametros[i].ParameterType, parametros[i].Name).ReadObject(reader);
-			}
 			Message reply;
 			try
 			{
+				XmlDictionaryReader reader = request.GetReaderAtBodyContents();
+				reader.ReadStartElement(op, Ns);
+				for (int i = 0; i < parametros.Length; i++)
+				{
+					if (!parametros[i].IsOut)
+						valores[i] = Serializador(parametros[i].ParameterType, parametros[i].Name).ReadObject(reader);
+				}
 				if (op != "ProgramLogin" && !servicio.SesionIniciada)
 					throw new InvalidOperationException("Sesión no iniciada");
 				object resultado;

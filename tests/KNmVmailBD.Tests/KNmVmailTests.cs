@@ -131,11 +131,12 @@ namespace KNmVmailBD.Tests
 		public void SinServidorProgramLoginDevuelveElErrorDeConexion()
 		{
 			KNmVmail kactus = Crear(servidor);
+			string port = servidor.Port.ToString();
 			servidor.Stop();
 			object pDataOUT;
 			string pStError;
 			Assert.Equal(0, kactus.ProgramLogin(new object[] { "pepe", "clave" }, out pDataOUT, out pStError));
-			Assert.Contains(servidor.Port.ToString(), pStError);
+			Assert.Contains("localhost:" + port + "/KNmVmailWCF", pStError);
 		}
 	}
 }

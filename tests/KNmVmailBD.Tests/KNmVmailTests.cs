@@ -1,6 +1,9 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using System.Threading;
+using System.Threading.Tasks;
 using KNmVmailWCF;
 using Midas;
 using Xunit;
@@ -125,6 +128,35 @@ namespace KNmVmailBD.Tests
 			Assert.Contains(Inactividad, Assert.Throws<COMException>(() => fecha.BuscarFechaServidor()).Message);
 			generic.Dispose();
 			inactivo.Stop();
+		}
+
+		private async Task<Exception> ServidorDemorado(KNmVmail kactus, Func<object> llamada)
+		{
+			((IContextChannel)typeof(KNmVmail).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(kactus)).OperationTimeout = TimeSpan.FromSeconds(1);
+			object registros = typeof(Servidor).GetField("registros", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(servidor);
+			Task<object> tarea;
+			lock (registros)
+			{
+				tarea = Task.Run(llamada);
+				Thread.Sleep(2500);
+			}
+			return await Record.ExceptionAsync(() => tarea);
+		}
+
+		[Fact]
+		public async Task TimeoutNoReenviaLaLlamada()
+		{
+			KNmVmail kactus = Conectar(servidor);
+			object OwnerData = null;
+			int ErrorCount;
+			Assert.IsType<COMException>(await ServidorDemorado(kactus, () => kactus.AS_ApplyUpdates("Lento", "uno", 0, out ErrorCount, ref OwnerData)));
+			object Params = DBNull.Value;
+			int RecsOut;
+			Assert.Equal(new object[] { "uno" }, kactus.AS_GetRecords("Lento", -1, out RecsOut, 0, "", ref Params, ref OwnerData));
+			KNmVmail sql = Conectar(servidor);
+			object pDataOUT;
+			string pStError;
+			Assert.IsType<COMException>(await ServidorDemorado(sql, () => sql.EjecutarSQL(new object[] { "x" }, out pDataOUT, out pStError)));
 		}
 
 		[Fact]

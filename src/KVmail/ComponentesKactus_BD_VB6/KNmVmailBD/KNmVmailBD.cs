@@ -88,14 +88,9 @@ namespace KNmVmailBD
 					return DBNull.Value;
 				return __result2;
 			}
-			catch (System.TimeoutException)
+			catch (System.TimeoutException ex)
 			{
-				InicializaServer();
-				object __result2;
-				__result2 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-				if(__result2 == null)
-					return DBNull.Value;
-				return __result2;
+				throw new COMException(ex.GetType().FullName + Message);
 			}
 			catch(Exception ex)
 			{
@@ -505,14 +500,9 @@ namespace KNmVmailBD
 				pDataOUT = g_data_out;
 				return result;
 			}
-			catch (System.TimeoutException )
+			catch (System.TimeoutException ex)
 			{
-				this.InicializaServer();
-				object[] g_data_in = (object[])pDataIN;
-				object[] g_data_out;
-				int result = com.EjecutarSQL(g_data_in, out g_data_out, out pStError);
-				pDataOUT = g_data_out;
-				return result;
+				throw new COMException(ex.GetType().FullName + "  " + Message);
 			}
 			catch (Exception ex)
 			{

@@ -116,6 +116,7 @@ namespace KNmVmailBD.Tests
 			KNmVmail registros = Conectar(inactivo);
 			KNmVmail generic = Conectar(inactivo);
 			KNmVmail fecha = Conectar(inactivo);
+			KNmVmail ocioso = Conectar(inactivo);
 			Thread.Sleep(2500);
 			object pDataOUT;
 			string pStError;
@@ -127,6 +128,7 @@ namespace KNmVmailBD.Tests
 			Assert.Contains(Inactividad, Assert.Throws<COMException>(() => generic.Generic(DBNull.Value, out pDataOUT)).Message);
 			Assert.Contains(Inactividad, Assert.Throws<COMException>(() => fecha.BuscarFechaServidor()).Message);
 			generic.Dispose();
+			ocioso.Dispose();
 			inactivo.Stop();
 		}
 
@@ -167,7 +169,7 @@ namespace KNmVmailBD.Tests
 			servidor.Stop();
 			object pDataOUT;
 			string pStError;
-			Assert.Equal(0, kactus.ProgramLogin(new object[] { "pepe", "clave" }, out pDataOUT, out pStError));
+			Assert.Equal(1, kactus.ProgramLogin(new object[] { "pepe", "clave" }, out pDataOUT, out pStError));
 			Assert.Contains("localhost:" + port + "/KNmVmailWCF", pStError);
 		}
 	}

@@ -301,13 +301,13 @@ namespace KNmVmailBD
 			{
 				p_data_out = 0;
 				p_txtError = ex.Message;
-				return 0;
+				return 1;
 			}
 			catch (System.TimeoutException ex)
 			{
 				p_data_out = 0;
 				p_txtError = ex.Message;
-				return 0;
+				return 1;
 			}
 			catch (Exception ex)
 			{
@@ -585,9 +585,16 @@ namespace KNmVmailBD
 		{			
 			if (com != null)
 			{
-				if(((IClientChannel)com).State == CommunicationState.Faulted)
+				try
+				{
+					if(((IClientChannel)com).State == CommunicationState.Faulted)
+						((IClientChannel)com).Abort();
+					else((IClientChannel)com).Close();
+				}
+				catch (CommunicationException)
+				{
 					((IClientChannel)com).Abort();
-				else((IClientChannel)com).Close();
+				}
 			}
 		} //END Dispose
 	}

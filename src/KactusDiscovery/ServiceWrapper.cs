@@ -6,9 +6,9 @@ namespace KactusDiscovery
 	{
 		public T Channel { get; }
 
-		public ServiceWrapper(string valueA, string valueB)
+		public ServiceWrapper(string servidor, string puerto)
 		{
-			EndpointAddress address = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name.Substring(1));
+			EndpointAddress address = new EndpointAddress("net.tcp://" + servidor + ":" + puerto + "/" + typeof(T).Name.Substring(1));
 			ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), address);
 			Channel = factory.CreateChannel();
 		}

@@ -12,7 +12,7 @@ namespace KNmVmailBD
 	[Guid("11956BAE-BCC5-45E1-87D2-9C8C6DBC1233")]
 	public interface IVmailGateway
 	{
-		void Set_Appserver(string valueA, string valueB);
+		void Set_Appserver(string pStServidor, string pStPuerto);
 		int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 		int Generic(object pDataIN, out object pDataOUT);
 		DateTime BuscarFechaServidor();
@@ -35,8 +35,8 @@ namespace KNmVmailBD
 		private object g_data_in;
 		private object g_data_out;
 		private string g_Txterror;
-		private string g_valueA;
-		private string g_valueB;
+		private string g_Servidor;
+		private string g_Puerto;
 		string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
 		public KNmVmail()
@@ -45,17 +45,17 @@ namespace KNmVmailBD
 
 		private void InicializaServer()
 		{
-			this.Set_Appserver(g_valueA, g_valueB);
+			this.Set_Appserver(g_Servidor, g_Puerto);
 			if(this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
 				throw new COMException(g_Txterror);
             
 		} //END InicializaServer
 
-		public void Set_Appserver(string valueA, string valueB)
+		public void Set_Appserver(string pStServidor, string pStPuerto)
 		{
-			g_valueA = valueA;
-			g_valueB = valueB;
-			ServiceWrapper <IKNmVmailWCF> service= new KactusDiscovery.ServiceWrapper <IKNmVmailWCF>(valueA, valueB);
+			g_Servidor = pStServidor;
+			g_Puerto = pStPuerto;
+			ServiceWrapper<IKNmVmailWCF> service = new ServiceWrapper<IKNmVmailWCF>(pStServidor, pStPuerto);
 			com = service.Channel;						
 		} // END Set_Appserver
 

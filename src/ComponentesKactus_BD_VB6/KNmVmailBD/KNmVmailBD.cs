@@ -66,14 +66,14 @@ namespace KNmVmailBD
 
 		public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
 		{
-			object __result;
+			object result;
 
 			try
 			{
-				__result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-				if(__result == null)
+				result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+				if(result == null)
 					return DBNull.Value;
-				return __result;
+				return result;
 			}
 			catch (FaultException ex)
 			{
@@ -82,11 +82,10 @@ namespace KNmVmailBD
 			catch (CommunicationException) 
 			{
 				InicializaServer();
-				object __result2;
-				__result2 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-				if(__result2 == null)
+				result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+				if(result == null)
 					return DBNull.Value;
-				return __result2;
+				return result;
 			}
 			catch (System.TimeoutException ex)
 			{

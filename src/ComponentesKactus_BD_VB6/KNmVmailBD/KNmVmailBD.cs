@@ -287,9 +287,9 @@ namespace KNmVmailBD
 			{
 				g_data_in=p_data_in;
 				object[] varData = (object[])p_data_in;
-				object[] g_data_out;
-				int iresult = com.ProgramLogin(varData, out g_data_out, out p_txtError);
-				p_data_out = g_data_out;						
+				object[] varDataOut;
+				int iresult = com.ProgramLogin(varData, out varDataOut, out p_txtError);
+				p_data_out = varDataOut;						
 				return iresult;
 			}
 			catch (FaultException ex)
@@ -327,9 +327,9 @@ namespace KNmVmailBD
 				varData = (object[])pDataIN;
 			try
 			{
-				object[] g_data_out;
-				int iresult = com.Generic(varData, out g_data_out);
-				pDataOUT = g_data_out;
+				object[] varDataOut;
+				int iresult = com.Generic(varData, out varDataOut);
+				pDataOUT = varDataOut;
 				return iresult;
 			}
 			catch (FaultException ex)
@@ -402,10 +402,10 @@ namespace KNmVmailBD
 		{
 			try
 			{
-				object[] g_data_in = (object[])pArrPrograma;
-				object[] g_data_out;
-				com.BuscarPathProgramaArreglo(g_data_in, pStParams, pStTipUsua, pStCodUsua, out g_data_out);
-				pDataOUT = g_data_out;
+				object[] varData = (object[])pArrPrograma;
+				object[] varDataOut;
+				com.BuscarPathProgramaArreglo(varData, pStParams, pStTipUsua, pStCodUsua, out varDataOut);
+				pDataOUT = varDataOut;
 			}
 			catch (FaultException ex)
 			{
@@ -480,10 +480,10 @@ namespace KNmVmailBD
 		{
 			try
 			{
-				object[] g_data_in = (object[])pDataIN;
-				object[] g_data_out;
-				int result = com.EjecutarSQL(g_data_in, out g_data_out, out pStError);
-				pDataOUT = g_data_out;
+				object[] varData = (object[])pDataIN;
+				object[] varDataOut;
+				int result = com.EjecutarSQL(varData, out varDataOut, out pStError);
+				pDataOUT = varDataOut;
 				return result;
 			}
 			catch (FaultException ex)
@@ -493,10 +493,10 @@ namespace KNmVmailBD
 			catch (CommunicationException)
 			{
 				this.InicializaServer();
-				object[] g_data_in = (object[])pDataIN;
-				object[] g_data_out;
-				int result = com.EjecutarSQL(g_data_in, out g_data_out, out pStError);
-				pDataOUT = g_data_out;
+				object[] varData = (object[])pDataIN;
+				object[] varDataOut;
+				int result = com.EjecutarSQL(varData, out varDataOut, out pStError);
+				pDataOUT = varDataOut;
 				return result;
 			}
 			catch (System.TimeoutException ex)
@@ -513,10 +513,10 @@ namespace KNmVmailBD
 		{
 			try
 			{
-				object[] g_data_in = (object[])pDataIn;
-				object[] g_data_out;
-				int result = com.Procesar(g_data_in, out g_data_out, out pStError);
-				pDataOut = g_data_out;
+				object[] varData = (object[])pDataIn;
+				object[] varDataOut;
+				int result = com.Procesar(varData, out varDataOut, out pStError);
+				pDataOut = varDataOut;
 				return result;
 			}
 			catch (FaultException ex)
@@ -545,10 +545,10 @@ namespace KNmVmailBD
 		{
 			try
 			{
-				object[] g_data_in = (object[])pDataIn;
-				object[] g_data_out;
-				int result = com.Progreso(g_data_in, out g_data_out, out pStError);
-				pDataOut = g_data_out;
+				object[] varData = (object[])pDataIn;
+				object[] varDataOut;
+				int result = com.Progreso(varData, out varDataOut, out pStError);
+				pDataOut = varDataOut;
 				return result;
 			}
 			catch (FaultException ex)
@@ -558,19 +558,19 @@ namespace KNmVmailBD
 			catch (CommunicationException)
 			{
 				this.InicializaServer();
-				object[] g_data_in = (object[])pDataIn;
-				object[] g_data_out;
-				int result = com.Progreso(g_data_in, out g_data_out, out pStError);
-				pDataOut = g_data_out;
+				object[] varData = (object[])pDataIn;
+				object[] varDataOut;
+				int result = com.Progreso(varData, out varDataOut, out pStError);
+				pDataOut = varDataOut;
 				return result;
 			}
 			catch (System.TimeoutException )
 			{
 				this.InicializaServer();
-				object[] g_data_in = (object[])pDataIn;
-				object[] g_data_out;
-				int result = com.Progreso(g_data_in, out g_data_out, out pStError);
-				pDataOut = g_data_out;
+				object[] varData = (object[])pDataIn;
+				object[] varDataOut;
+				int result = com.Progreso(varData, out varDataOut, out pStError);
+				pDataOut = varDataOut;
 				return result;
 			}
 			catch (Exception ex)

@@ -105,7 +105,7 @@ namespace KNmVmailBD
 			if(Params is DBNull)
 				Params = "";
 			object[] varData;
-			if(Params is object[] && Params != null)
+			if(Params is object[])
 				varData = (object[])Params;
 			else{
 				varData = new object[1];
@@ -430,8 +430,7 @@ namespace KNmVmailBD
 			try
 			{
 				object[] varData = (object[])pDataIN;
-				int iresult = com.GenerarRMT(varData);
-				return iresult;				
+				return com.GenerarRMT(varData);
 			}
 			catch (FaultException ex)
 			{
